@@ -98,6 +98,11 @@ namespace Brimerel.Prometheus
                                                 // If the file name is relative, make it relative to the directory where the master file is.
                                                 m_logFileName = Path.Combine(m_masterFileBase, m_logFileName);
                                             }
+                                            if (!m_consoleOutput && !Path.GetFullPath(m_logFileName).StartsWith(Path.GetFullPath(m_masterFileBase) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                                            {
+                                                // A log file outside the master file's directory is not written.
+                                                m_logFileName = null;
+                                            }
                                         }
                                     }
                                 }

@@ -112,15 +112,18 @@ namespace Brimerel.Prometheus.Tests
             Assert.EndsWith(") second", lines[3]);
         }
 
-        [Fact]
-        public void TokenAlone_CollectsButWritesNothing()
+        [Theory]
+        [InlineData("")]
+        [InlineData(" ../outside.log")]
+        public void TokenAloneOrLogOutsideTheFolder_CollectsButWritesNothing(string log)
         {
-            Master("TOKEN\n");
+            Master("TOKEN" + log + "\n");
             DebugMsgBase debug = new DebugMsgBase("TOKEN", false);
             string output = CaptureConsole(() => debug.Msg("hello", false));
             Assert.True(debug.Collecting);
             Assert.Equal("", output);
             Assert.Single(Directory.GetFiles(m_temp));
+            Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(m_temp)));
         }
     }
 }
